@@ -676,4 +676,43 @@ namespace nfse_agili_blue
 
         public string Versao;
     }
+
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.agili.com.br/nfse_v_1.00.xsd")]
+    public partial class tcIdentificacaoPrestador
+    {
+
+        /// <summary>
+        /// The company's access key, read from integrador_nfse.xml, written as ChaveDigital.
+        /// </summary>
+        [System.Xml.Serialization.XmlElementAttribute("ChaveDigital")]
+        public string Item;
+
+        public tcCpfCnpj CpfCnpj;
+
+        public string InscricaoMunicipal;
+    }
+
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.agili.com.br/nfse_v_1.00.xsd", IncludeInSchema = false)]
+    public enum ItemChoiceType1
+    {
+
+        Cpf,
+
+        Cnpj,
+    }
+
+    [System.Xml.Serialization.XmlTypeAttribute(Namespace = "http://www.agili.com.br/nfse_v_1.00.xsd", IncludeInSchema = false)]
+    public enum ItemChoiceType2
+    {
+
+        DataRecebimento,
+
+        ListaMensagemRetorno,
+
+        NumeroLote,
+
+        Protocolo,
+
+        Versao,
+    }
 }
