@@ -346,10 +346,10 @@ namespace AgiliBlueServer
         {
             XmlSerializerNamespaces nomes = new XmlSerializerNamespaces();
             nomes.Add("", NAMESPACE);
-            using (StringWriter texto = new StringWriter())
+            using (MemoryStream texto = new MemoryStream())
             {
                 new XmlSerializer(resposta.GetType()).Serialize(texto, resposta, nomes);
-                return texto.ToString();
+                return Encoding.UTF8.GetString(texto.ToArray());
             }
         }
 
