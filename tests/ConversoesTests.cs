@@ -51,6 +51,29 @@ public class ConversoesTests
         Assert.Null(d.CodigoAtividadeEconomica);
     }
 
+    [Fact]
+    public void GerarNfseEnviaQuantidadeEValorDeCadaServico()
+    {
+        Pedidos.GravaConfiguracao();
+
+        nfse_agili_blue.tcDadosServico[] servicos = plugin.ConverteGerarNfseEnvio(Pedidos.Lote("101")).DeclaracaoPrestacaoServico.ListaServico;
+
+        Assert.Equal(new[] { 2m, 1m }, new[] { servicos[0].Quantidade, servicos[1].Quantidade });
+        Assert.Equal(new[] { 60m, 40m }, new[] { servicos[0].ValorServico, servicos[1].ValorServico });
+    }
+
+    [Fact]
+    public void GerarNfseValidaQuantidadeValorUnitarioEnviaUmaUnidadeDoValorDoServico()
+    {
+        Pedidos.GravaConfiguracao("ValidaQuantidadeValorUnitario", "sim");
+
+        string xml = Serializa(plugin.ConverteGerarNfseEnvio(Pedidos.Lote("101")));
+
+        Assert.Contains("<Quantidade>1</Quantidade>", xml);
+        Assert.Contains("<ValorUnitario>60</ValorUnitario>", xml);
+        Assert.DoesNotContain("<Quantidade>2</Quantidade>", xml);
+    }
+
     [Theory]
     [InlineData(1, "-2")]
     [InlineData(2, "-4")]

@@ -262,7 +262,7 @@ namespace plugins
                 {
                     System.Xml.XmlNodeList listaRetMsg = null;
 
-                    listaRetMsg = docret.GetElementsByTagName("ListaMensagemRetorno", "*");
+                    listaRetMsg = docret.GetElementsByTagName("MensagemRetorno", "*");
 
                     string mensagem = "";
                     foreach (XmlNode item in listaRetMsg)
@@ -829,37 +829,38 @@ namespace plugins
                             t2.CodigoCnaeSpecified = true;
                             t.ListaServico[j].CodigoCnae = t2.CodigoCnae.ToString();
                         }
+                    }
 
-                        t.ListaServico[j].Quantidade = envio.ComplementoServicos[j].Quantidade;
+                    t.ListaServico[j].Quantidade = envio.ComplementoServicos[j].Quantidade;
 
-                        decimal vDesc = 0;
-                        if (t2.Valores.DescontoCondicionadoSpecified)
-                            vDesc += envio.ComplementoServicos[j].Servico.Valores.DescontoCondicionado;
-                        if (t2.Valores.DescontoIncondicionadoSpecified)
-                            vDesc += envio.ComplementoServicos[j].Servico.Valores.DescontoIncondicionado;
-                        if (envio.ComplementoServicos[j].Servico.Valores.ValorServicos != 0) // verificação devido False validar valor unitario para que a são seja utilizado o valor total quando Agrupar = False.
-                        {
-                            t.ListaServico[j].ValorServico = envio.ComplementoServicos[j].Servico.Valores.ValorServicos;
-                        }
-                        else
-                        {
-                            t.ListaServico[j].ValorServico = envio.ComplementoServicos[j].ValorUnitario;
-                        }
-                        if (vDesc != 0)
-                        {
-                            t.ListaServico[j].ValorDescontoSpecified = true;
-                            t.ListaServico[j].ValorDesconto = vDesc;
-                        }
+                    decimal vDesc = 0;
+                    if (t2.Valores.DescontoCondicionadoSpecified)
+                        vDesc += envio.ComplementoServicos[j].Servico.Valores.DescontoCondicionado;
+                    if (t2.Valores.DescontoIncondicionadoSpecified)
+                        vDesc += envio.ComplementoServicos[j].Servico.Valores.DescontoIncondicionado;
+                    if (envio.ComplementoServicos[j].Servico.Valores.ValorServicos != 0) // verificação devido False validar valor unitario para que a são seja utilizado o valor total quando Agrupar = False.
+                    {
+                        t.ListaServico[j].ValorServico = envio.ComplementoServicos[j].Servico.Valores.ValorServicos;
+                    }
+                    else
+                    {
+                        t.ListaServico[j].ValorServico = envio.ComplementoServicos[j].ValorUnitario;
+                    }
+                    if (vDesc != 0)
+                    {
+                        t.ListaServico[j].ValorDescontoSpecified = true;
+                        t.ListaServico[j].ValorDesconto = vDesc;
+                    }
 
-                        string utilValorUnitarioAdiciona = Funcoes.FunGenericas.BuscaComplementosConfigurador(envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item, "defineQuantidadeValorUnitario").Trim().ToLower();
-                        if (calculaAutomaticoValor == "sim" || utilValorUnitarioAdiciona == "sim")
+                    string utilValorUnitarioAdiciona = Funcoes.FunGenericas.BuscaComplementosConfigurador(envio.EnviarLoteRpsEnvio.LoteRps.CpfCnpj.Item, "defineQuantidadeValorUnitario").Trim().ToLower();
+                    if (calculaAutomaticoValor == "sim" || utilValorUnitarioAdiciona == "sim")
+                    {
+                        if (t.ListaServico[j].Quantidade * envio.ComplementoServicos[j].ValorUnitario != t.ValorServicos
+                            || utilValorUnitarioAdiciona == "sim")
                         {
-                            if (t.ListaServico[j].Quantidade * envio.ComplementoServicos[j].ValorUnitario != t.ValorServicos
-                                || utilValorUnitarioAdiciona == "sim")
-                            {
-                                t.ListaServico[j].Quantidade = 1;
-                                t.ListaServico[j].ValorUnitario = t.ListaServico[j].ValorServico;
-                            }
+                            t.ListaServico[j].Quantidade = 1;
+                            t.ListaServico[j].ValorUnitario = t.ListaServico[j].ValorServico;
+                            t.ListaServico[j].ValorUnitarioSpecified = true;
                         }
                     }
                 }
@@ -1464,11 +1465,11 @@ namespace plugins
             }
 
             //Verifica se o arquivo existe, se não o cria
-            if (!File.Exists(@"lotes\" + chave))
+            if (!File.Exists(Path.Combine("lotes", chave)))
             {
                 /* cria um novo documento XML para escrita */
                 StreamWriter writer;
-                writer = new StreamWriter(@"lotes\" + chave);
+                writer = new StreamWriter(Path.Combine("lotes", chave));
                 writer.WriteLine(dado);
                 writer.Close();
             }
@@ -1479,7 +1480,7 @@ namespace plugins
             if (String.IsNullOrEmpty(chave))
                 return false;
             string pastaBase = Path.GetFullPath("lotes").TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
-            string caminho = Path.GetFullPath(@"lotes\" + chave);
+            string caminho = Path.GetFullPath(Path.Combine("lotes", chave));
             return caminho.StartsWith(pastaBase, StringComparison.OrdinalIgnoreCase);
         }
 
@@ -1552,10 +1553,10 @@ namespace plugins
             try
             {
                 //Verifica se o arquivo existe
-                if (Directory.Exists("lotes") && CaminhoDentroDeLotes(chave) && File.Exists(@"lotes\" + chave))
+                if (Directory.Exists("lotes") && CaminhoDentroDeLotes(chave) && File.Exists(Path.Combine("lotes", chave)))
                 {
                     XmlDocument doc = new XmlDocument();
-                    doc.Load(@"lotes\" + chave);
+                    doc.Load(Path.Combine("lotes", chave));
                     retorno = doc.OuterXml;
                 }
 
