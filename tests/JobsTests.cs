@@ -66,8 +66,7 @@ public class JobsTests
         string resposta = "";
         plugin.BeltaroEnviarLoteRpsSincrono(Pedidos.Lote("351"), Cidade.Url, null, 1, 0, ref resposta);
 
-        XmlDocument doc = new XmlDocument();
-        doc.LoadXml(resposta);
+        XmlDocument doc = Cidade.Documento(resposta);
         Assert.Equal("EnviarLoteRpsSincronoResposta", doc.DocumentElement.LocalName);
         Assert.Contains("EnviarLoteRpsSincrono", Cidade.Texto(doc, "Mensagem"));
     }
