@@ -1504,7 +1504,7 @@ namespace plugins
             string rpsnumero = lIdentificacaoRps[0].ChildNodes[0].InnerText;
             string rpsSerie = lIdentificacaoRps[0].ChildNodes[1].InnerText;
             string rpsTipo = lIdentificacaoRps[0].ChildNodes[2].InnerText;
-            rpsTipo = "1";
+            rpsTipo = rpsTipo == "-4" || rpsTipo == "-5" ? rpsTipo : "1";
             if (rpsTipo == "-4")
             {
                 rpsTipo = "2";
