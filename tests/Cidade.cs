@@ -53,7 +53,7 @@ static class Cidade
     }
 
     /// <summary>
-    /// Raw text: the plug-in's E99 answer of this job carries an unescaped exception text.
+    /// The plug-in's answer as raw text.
     /// </summary>
     public static string ConsultaLote(string protocolo, string url = null)
     {

@@ -939,7 +939,7 @@ namespace plugins
                 nfsecomum.Log.WriteLine("ERRO converteGerarNfseResposta: " + respostaagili_blue + "\n" + ex);
                 retorno = "<EnviarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">"
                                 + "<ListaMensagemRetorno>"
-                                    + "<MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin_agili_blue</Mensagem><Correcao>" + respostaagili_blue + "</Correcao></MensagemRetorno>"
+                                    + "<MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin_agili_blue</Mensagem><Correcao>" + System.Security.SecurityElement.Escape(respostaagili_blue) + "</Correcao></MensagemRetorno>"
                                 + "</ListaMensagemRetorno>"
                                 + "</EnviarLoteRpsResposta>";
             }
@@ -1112,7 +1112,7 @@ namespace plugins
                 strretorno = "<ConsultarLoteRpsResposta xmlns=\"http://www.abrasf.org.br/nfse.xsd\">"
                                 + "<Situacao>1</Situacao>"
                                 + "<ListaMensagemRetorno>"
-                                    + "<MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin_agili_blue</Mensagem><Correcao>" + e.ToString() + "</Correcao></MensagemRetorno>"
+                                    + "<MensagemRetorno><Codigo>E99</Codigo><Mensagem>Erro de exceção no plugin_agili_blue</Mensagem><Correcao>" + System.Security.SecurityElement.Escape(e.ToString()) + "</Correcao></MensagemRetorno>"
                                 + "</ListaMensagemRetorno>"
                                 + "</ConsultarLoteRpsResposta>";
             }
