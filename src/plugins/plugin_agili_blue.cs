@@ -1294,7 +1294,7 @@ namespace plugins
         #endregion conversões
 
         #region Transmitir
-        private string Transmite(string url, X509Certificate2 certificado, string cnpj, string soap)
+        private string Transmite(string url, X509Certificate2 certificado, string cnpj, string xml)
         {
             string strret = "";
             try
@@ -1322,7 +1322,7 @@ namespace plugins
                 try
                 {
                     UTF8Encoding encoding = new UTF8Encoding();
-                    byte[] arrData = encoding.GetBytes(soap);
+                    byte[] arrData = encoding.GetBytes(xml);
 
                     req.Method = "POST";
                     req.ContentType = "application/xml";
@@ -1349,17 +1349,14 @@ namespace plugins
                 catch (WebException ex)
                 {
                     nfsecomum.Log.WriteLine("WebException: " + ex.ToString());
+                    using (WebResponse response = ex.Response)
                     {
-                        WebResponse response = ex.Response;
-                        using (HttpWebResponse response2 = (HttpWebResponse)response)
+                        using (Stream responseStream = response.GetResponseStream())
                         {
-                            using (Stream responseStream = response.GetResponseStream())
+                            using (StreamReader sr = new StreamReader(responseStream))
                             {
-                                using (StreamReader sr = new StreamReader(responseStream))
-                                {
-                                    strret = sr.ReadToEnd();
-                                    return strret;
-                                }
+                                strret = sr.ReadToEnd();
+                                return strret;
                             }
                         }
                     }
