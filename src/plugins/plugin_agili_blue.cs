@@ -951,8 +951,6 @@ namespace plugins
         #region ConverteConsultarNfseFaixaEnvio
         public nfse_agili_blue.ConsultarNfseFaixaEnvio ConverteConsultarNfseEnvio(nfsetipos.BeltaroConsultarNfseEnvio orig)
         {
-            string numerosDe = "";
-            string numerosAte = "";
             nfse_agili_blue.ConsultarNfseFaixaEnvio dest = new nfse_agili_blue.ConsultarNfseFaixaEnvio();
             dest.IdentificacaoPrestador = new nfse_agili_blue.tcIdentificacaoPrestador();
             dest.UnidadeGestora = CnpjPrefeitura(orig.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item);
@@ -962,10 +960,8 @@ namespace plugins
             dest.IdentificacaoPrestador.CpfCnpj.ItemElementName = orig.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.ItemElementName == 0 ? nfse_agili_blue.ItemChoiceType1.Cnpj : nfse_agili_blue.ItemChoiceType1.Cpf;
             dest.IdentificacaoPrestador.CpfCnpj.Item = orig.ConsultarNfseFaixaEnvio.Prestador.CpfCnpj.Item;
             dest.IdentificacaoPrestador.InscricaoMunicipal = orig.ConsultarNfseFaixaEnvio.Prestador.InscricaoMunicipal;
-            numerosDe = retornaNumeroNfse(orig.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial);
-            numerosAte = retornaNumeroNfse(orig.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseFinal);
-            dest.NumeroNfseInicial = numerosDe;
-            dest.NumeroNfseFinal = numerosAte;
+            dest.NumeroNfseInicial = retornaNumeroNfse(orig.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseInicial);
+            dest.NumeroNfseFinal = retornaNumeroNfse(orig.ConsultarNfseFaixaEnvio.Faixa.NumeroNfseFinal);
             return dest;
         }
         #endregion ConverteConsultarNfseFaixaEnvio
@@ -1253,7 +1249,6 @@ namespace plugins
         #region ConverteCancelarNfseEnvio
         public nfse_agili_blue.CancelarNfseEnvio ConverteCancelarNfseEnvio(BeltaroCancelarNfseEnvio envio)
         {
-            string numerosDe = "";
             nfsetipos.CancelarNfseEnvio orig = envio.CancelarNfseEnvio;
 
             nfse_agili_blue.CancelarNfseEnvio dest = new nfse_agili_blue.CancelarNfseEnvio();
@@ -1262,9 +1257,7 @@ namespace plugins
             dest.UnidadeGestora = CnpjPrefeitura(envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item);
 
             dest.PedidoCancelamento.IdentificacaoNfse = new nfse_agili_blue.tcIdentificacaoNfse();
-            numerosDe = retornaNumeroNfse(orig.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero);
-            dest.PedidoCancelamento.IdentificacaoNfse.Numero = numerosDe;
-            dest.PedidoCancelamento.IdentificacaoNfse.IdentificacaoPrestador = new nfse_agili_blue.tcIdentificacaoPrestador();
+            dest.PedidoCancelamento.IdentificacaoNfse.Numero = retornaNumeroNfse(orig.Pedido.InfPedidoCancelamento.IdentificacaoNfse.Numero);
             dest.PedidoCancelamento.IdentificacaoNfse.IdentificacaoPrestador = new nfse_agili_blue.tcIdentificacaoPrestador();
             dest.PedidoCancelamento.IdentificacaoNfse.IdentificacaoPrestador.Item = BuscaChaveConfigurador(envio.CancelarNfseEnvio.Pedido.InfPedidoCancelamento.IdentificacaoNfse.CpfCnpj.Item);
             dest.PedidoCancelamento.IdentificacaoNfse.IdentificacaoPrestador.CpfCnpj = new nfse_agili_blue.tcCpfCnpj();
@@ -1511,14 +1504,13 @@ namespace plugins
                 rpsTipo = "3";
             }
             string dataEnviNfse = lDataEmissao[0].InnerText;
-            string indicadorCancelamento = "";
-            indicadorCancelamento = Funcoes.FunGenericas.VerificaNumeroNfseParam(cnpj, lNumero[0].InnerText);
+            string numeroNfse = Funcoes.FunGenericas.VerificaNumeroNfseParam(cnpj, lNumero[0].InnerText);
             string indicadorIncentivoFiscal = "2";
             if (dataEnviNfse.Length < 12)
                 dataEnviNfse += "T00:00:00";
 
             string retorno = "<CompNfse>"
-                    + "<Nfse><InfNfse><Numero>" + indicadorCancelamento + "</Numero>"
+                    + "<Nfse><InfNfse><Numero>" + numeroNfse + "</Numero>"
                     + "<CodigoVerificacao>" + lCodigoVerificacao[0].InnerText + "</CodigoVerificacao>"
                     + "<DataEmissao>" + dataEnviNfse + "</DataEmissao>"
                     + "<DeclaracaoPrestacaoServico>"
@@ -1649,12 +1641,11 @@ namespace plugins
                 default: return "-2"; //Recibo Provisório de Serviço - RPS
             }
         }
-        #region CnpjUnicoChave
+        #region CnpjPrefeitura
         private string CnpjPrefeitura(string cnpjPrestador)
         {
-            string cnpjUnicoPref = Funcoes.FunGenericas.BuscaComplementosConfigurador(cnpjPrestador, "CnpjPref");
-            return cnpjUnicoPref;
+            return Funcoes.FunGenericas.BuscaComplementosConfigurador(cnpjPrestador, "CnpjPref");
         }
-        #endregion CnpjUnicoChave
+        #endregion CnpjPrefeitura
     }
 }
