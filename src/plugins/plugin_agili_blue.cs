@@ -155,7 +155,7 @@ namespace plugins
             doc.LoadXml(strenvio);
             url += "ConsultarLoteRps";
 
-            string[] protocolo = envio.ConsultarLoteRpsEnvio.Protocolo.Split(Convert.ToChar("."));
+            string[] protocolo = envio.ConsultarLoteRpsEnvio.Protocolo.Split('.');
             string strret = "";
             if (!(protocolo.Length < 3))
             {
