@@ -466,7 +466,6 @@ namespace plugins
                 }
 
                 int ibgeResponsavelDpsXml = envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio;
-                int ibgePrestacaoDpsXml = t1.Servico.CodigoMunicipio;
                 t.ExigibilidadeISSQN = new nfse_agili_blue.tcExigibilidadeISSQN();
                 t.ExigibilidadeISSQN.Codigo = Convert.ToString(t2.ExigibilidadeISS * -1);
 
@@ -752,7 +751,6 @@ namespace plugins
             }
 
             int ibgeResponsavelDpsXml = envio.ComplementoLote.DadosPrestador.Endereco.CodigoMunicipio;
-            int ibgePrestacaoDpsXml = t1.Servico.CodigoMunicipio;
             t.ExigibilidadeISSQN = new nfse_agili_blue.tcExigibilidadeISSQN();
             t.ExigibilidadeISSQN.Codigo = Convert.ToString(t2.ExigibilidadeISS * -1);
 
@@ -879,7 +877,6 @@ namespace plugins
             System.Xml.XmlDocument docretorno = new System.Xml.XmlDocument();
             System.Xml.XmlNodeList listaRetdataEmissao = null;
             System.Xml.XmlNodeList listaRetNumero = null;
-            System.Xml.XmlNodeList listaRetCNPJ = null;
             System.Xml.XmlNodeList listaRetMsg = null;
             System.Xml.XmlNodeList listaRetErr = null;
             System.Xml.XmlNodeList listaRetErrMsg = null;
@@ -889,7 +886,6 @@ namespace plugins
                 docretorno.LoadXml(respostaagili_blue);
                 listaRetdataEmissao = docretorno.GetElementsByTagName("DataEmissao", "*");
                 listaRetNumero = docretorno.GetElementsByTagName("IdentificacaoRps", "*");
-                listaRetCNPJ = docretorno.GetElementsByTagName("Cnpj", "*");
                 listaRetMsg = docretorno.GetElementsByTagName("MensagemRetorno", "*");
                 listaRetErr = docretorno.GetElementsByTagName("CodigoErro", "*");
                 listaRetErrMsg = docretorno.GetElementsByTagName("MensagemErro", "*");
