@@ -3,7 +3,7 @@ using System.Xml;
 using Xunit;
 
 /// <summary>
-/// The rules and error paths the jobs rest on, through the plug-in and the city's stand-in.
+/// The rules and error paths the operations rest on, through the plug-in and the city's stand-in.
 /// </summary>
 public class RegrasTests
 {

@@ -4,11 +4,11 @@ using System.Xml;
 using Xunit;
 
 /// <summary>
-/// One test a job of plugin_agili_blue, called as the host does, against the city's stand-in.
+/// One test for each operation of plugin_agili_blue, called as the host does, against the city's stand-in.
 /// </summary>
-public class JobsTests
+public class OperacoesTests
 {
-    public JobsTests()
+    public OperacoesTests()
     {
         Pedidos.GravaConfiguracao("numeroNotaPrefeitura", "n");
     }
